@@ -1,0 +1,35 @@
+// Loads the mod folder once through the stand-in, as the game does, for every test.
+using System;
+using System.IO;
+using Verse;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public static class LoadedMod
+    {
+        public static readonly string Folder = FindModFolder(AppContext.BaseDirectory);
+        private static Mod mod;
+
+        public static Mod Mod
+        {
+            get
+            {
+                if (mod == null)
+                {
+                    GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "storyteller-tests-" + Guid.NewGuid());
+                    mod = ModLoader.Load(Folder);
+                }
+                return mod;
+            }
+        }
+
+        private static string FindModFolder(string dir)
+        {
+            while (!File.Exists(Path.Combine(dir, "About", "About.xml"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+}
