@@ -70,6 +70,12 @@ var boosted = map.mapPawns.FreeColonistsSpawned.Count(p => p.health.hediffSet.Ge
 Console.WriteLine($"\nAfter {Days} days: {raids} raids, {map.mapPawns.FreeColonistsSpawnedCount} colonists, {boosted} boosted, wealth {map.wealthWatcher.WealthTotal:F0}");
 Console.WriteLine("Things on the map: " + string.Join(", ", map.things.Where(t => !(t is Pawn))));
 
+string save = Path.Combine(Path.GetTempPath(), "storyteller-start", "game.xml");
+game.Save(save);
+var loaded = Game.Load(save);
+Console.WriteLine("Saved and loaded the game at tick " + loaded.tickManager.TicksGame + ":");
+Console.WriteLine(File.ReadAllText(save));
+
 void Fight(Map map, int tick)
 {
     foreach (Pawn raider in map.mapPawns.AllPawnsSpawned.Where(p => GenHostility.HostileTo(p, Faction.OfPlayer) && !p.Downed))

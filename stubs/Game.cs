@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using RimWorld;
 
 namespace Verse
@@ -70,6 +71,10 @@ namespace Verse
 
         public void ExposeData()
         {
+            string storytellerName = storyteller.def.defName;
+            int mapCount = Maps.Count;
+            Scribe_Values.Look(ref storytellerName, "storyteller");
+            Scribe_Values.Look(ref mapCount, "maps");
             Scribe_Values.Look(ref tickManager.TicksGame, "ticksGame");
             foreach (GameComponent component in components)
                 ExposeNode(component.GetType().FullName, component);
@@ -87,12 +92,13 @@ namespace Verse
 
         public void Save(string path) => Scribe.SaveToFile(path, "savegame", this);
 
-        /// <summary>Loads a saved game: a new game under the storyteller with as many maps as this
-        /// one, whose game and map components read their data back.</summary>
-        public Game Load(string path)
+        /// <summary>Loads a saved game: a new game under its storyteller with as many maps, whose
+        /// game and map components read their data back.</summary>
+        public static Game Load(string path)
         {
-            var game = new Game(storyteller.def);
-            foreach (Map unused in Maps) game.Maps.Add(new Map());
+            XElement root = XElement.Load(path);
+            var game = new Game(DefDatabase<StorytellerDef>.GetNamed((string)root.Element("storyteller")));
+            for (int i = 0; i < (int)root.Element("maps"); i++) game.Maps.Add(new Map());
             Scribe.LoadFromFile(path, game);
             return game;
         }

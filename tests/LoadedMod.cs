@@ -19,12 +19,22 @@ namespace Tests
             {
                 if (mod == null)
                 {
-                    GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "storyteller-tests-" + Guid.NewGuid());
+                    NewConfigFolder();
                     mod = ModLoader.Load(Folder);
                 }
                 return mod;
             }
         }
+
+        /// <summary>Starts the mod again on an empty config folder, so its settings are defaults.</summary>
+        public static void ResetSettings()
+        {
+            NewConfigFolder();
+            Activator.CreateInstance(Mod.GetType(), Mod.Content);
+        }
+
+        private static void NewConfigFolder() =>
+            GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "storyteller-tests-" + Guid.NewGuid());
 
         private static string FindModFolder(string dir)
         {
