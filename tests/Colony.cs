@@ -28,7 +28,7 @@ namespace Tests
 
         /// <summary>Fires a raid, kills the raiders and the given number of colonists, and lets
         /// the raid be checked.</summary>
-        public static void FightRaid(int colonistsLost = 0, int ticksBeforeWin = 100)
+        public static void FightRaid(int colonistsLost = 0, int ticksBeforeWin = 300)
         {
             Map map = Find.Maps[0];
             Raid(300f);
