@@ -55,12 +55,11 @@ for (int tick = 1; tick <= Days * GenDate.TicksPerDay; tick++)
     for (; messages < Messages.log.Count; messages++)
         Console.WriteLine(when + "Message " + Messages.log[messages]);
 
-    var colonists = map.mapPawns.FreeColonistsSpawned;
-    if (tick % 1000 == 0 && colonists.Count > 0)
+    if (tick % 1000 == 0 && map.mapPawns.FreeColonistsSpawned.FirstOrDefault() is Pawn researcher)
     {
         var research = game.researchManager;
         research.currentProj ??= DefDatabase<ResearchProjectDef>.AllDefs.FirstOrDefault(p => p.CanStartNow);
-        research.ResearchPerformed(10f, colonists[0]);
+        research.ResearchPerformed(10f, researcher);
     }
     if (tick % 500 == 0)
         Fight(map, tick);

@@ -76,14 +76,14 @@ namespace Verse
             }
 
             foreach (Type defType in GenTypes.AllSubclassesNonAbstract(typeof(Def)).Append(typeof(Def)))
-                typeof(DefDatabase<>).MakeGenericType(defType).GetMethod("Clear").Invoke(null, null);
+                CallDefDatabase(defType, "Clear");
             var resolvers = new List<Action>();
             foreach (XmlElement element in doc.DocumentElement.ChildNodes.OfType<XmlElement>())
             {
                 Type defType = GenTypes.GetTypeInAnyAssembly(element.Name);
                 var def = (Def)Activator.CreateInstance(defType);
                 Populate(element, def, resolvers);
-                typeof(DefDatabase<>).MakeGenericType(defType).GetMethod("Add").Invoke(null, new object[] { def });
+                CallDefDatabase(defType, "Add", def);
             }
             resolvers.ForEach(resolve => resolve());
 
@@ -118,8 +118,10 @@ namespace Verse
                     target.AppendChild(doc.ImportNode(value, true));
         }
 
-        private static Def DefNamed(Type defType, string defName) =>
-            (Def)typeof(DefDatabase<>).MakeGenericType(defType).GetMethod("GetNamed").Invoke(null, new object[] { defName });
+        private static Def DefNamed(Type defType, string defName) => (Def)CallDefDatabase(defType, "GetNamed", defName);
+
+        private static object CallDefDatabase(Type defType, string method, params object[] args) =>
+            typeof(DefDatabase<>).MakeGenericType(defType).GetMethod(method).Invoke(null, args);
 
         /// <summary>Sets obj's fields from the child elements of element, by field name.</summary>
         private static void Populate(XmlElement element, object obj, List<Action> resolvers)

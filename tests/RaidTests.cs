@@ -52,7 +52,7 @@ namespace Tests
             Assert.True(project.baseCost <= 3000f && project.prerequisites.Count == 0);
             Assert.EndsWith(project.LabelCap, letter.text);
 
-            letter = WinUntil("Resources", finishResearch: true);
+            WinUntil("Resources", finishResearch: true);
             Assert.Equal(10, Dropped().stackCount);
         }
 
