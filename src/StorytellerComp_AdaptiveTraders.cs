@@ -29,7 +29,7 @@ namespace CustomStorytellerAdvanced
 
             // The mean is in days of 60000 ticks, and the roll is sized for calls made every 1000
             // ticks.
-            if (!Rand.MTBEventOccurs(mtb, 60000f, 1000f))
+            if (!Rand.MTBEventOccurs(mtb, GenDate.TicksPerDay, 1000f))
                 yield break;
 
             var incident = props.incident;

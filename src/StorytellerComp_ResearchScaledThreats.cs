@@ -36,10 +36,10 @@ namespace CustomStorytellerAdvanced
             float mtb = Props.mtbDays;
             // This hard gap comes before the random roll, so on average threats come about twice
             // mtbDays apart, not once.
-            if (Find.TickManager.TicksGame - lastFireTick < mtb * 60000f)
+            if (Find.TickManager.TicksGame - lastFireTick < mtb * GenDate.TicksPerDay)
                 yield break;
 
-            if (!Rand.MTBEventOccurs(mtb, 60000f, 1000f))
+            if (!Rand.MTBEventOccurs(mtb, GenDate.TicksPerDay, 1000f))
                 yield break;
 
             IncidentParms parms = GenerateParms(Props.category, target);
