@@ -27,10 +27,10 @@ namespace CustomStorytellerAdvanced
             if (GenDate.DaysPassed < Props.minDaysPassed)
                 yield break;
 
-            if (Props.allowedTargetTags != null && !Props.allowedTargetTags.Any((IncidentTargetTagDef t) => target.IncidentTargetTags().Contains(t)))
+            if (Props.allowedTargetTags != null && !Props.allowedTargetTags.Any(t => target.IncidentTargetTags().Contains(t)))
                 yield break;
 
-            if (Props.disallowedTargetTags != null && Props.disallowedTargetTags.Any((IncidentTargetTagDef t) => target.IncidentTargetTags().Contains(t)))
+            if (Props.disallowedTargetTags != null && Props.disallowedTargetTags.Any(t => target.IncidentTargetTags().Contains(t)))
                 yield break;
 
             float mtb = Props.mtbDays;
@@ -67,7 +67,7 @@ namespace CustomStorytellerAdvanced
         {
             return (from d in DefDatabase<IncidentDef>.AllDefs
                     where d.category == category && d.Worker.CanFireNow(parms)
-                    select d).TryRandomElementByWeight((IncidentDef d) => d.baseChance, out IncidentDef result) ? result : null;
+                    select d).TryRandomElementByWeight(d => d.baseChance, out IncidentDef result) ? result : null;
         }
 
         /// <summary>
